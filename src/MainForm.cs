@@ -104,9 +104,10 @@ namespace PSO2LogToHTML
 
         private void MainForm_FormClosed(object sender, FormClosedEventArgs e)
         {
-            //ログフォルダを設定ファイルに保存する
+            //入力中のログフォルダも設定してから、設定ファイルに保存する
             if (this.config != null)
             {
+                this.SetLogDirectory(this.txtLogDir.Text);
                 this.config.Dispose();
             }
         }
