@@ -90,16 +90,15 @@ namespace PSO2LogToHTML
             {
                 //設定ファイルを作成・確認してから、それを読み込む変換処理を作る
                 this.config = new PSO2LogConfig();
+                this.txtLogDir.Text = this.config.PSO2LogDirectory;
+                this.txtUserSetting.Text = this.config.UserSettingData;
                 this.convert = new ConvertMain();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 this.Close();
-                return;
             }
-            this.txtLogDir.Text = this.config.PSO2LogDirectory;
-            this.txtUserSetting.Text = this.config.UserSettingData;
         }
 
         private void MainForm_FormClosed(object sender, FormClosedEventArgs e)
