@@ -14,7 +14,7 @@ namespace PSO2LogToHTML
     {
         private List<DataPair> LobbyActions = new List<DataPair>();
         private List<DataPair> BoxImages = new List<DataPair>();
-        private Dictionary<string, string> HTMLPaletts= new Dictionary<string, string>();
+        private Dictionary<string, string> HTMLPalettes = new Dictionary<string, string>();
         private List<UserNamePair> UserNameData = new List<UserNamePair>();
 
         struct DataPair
@@ -64,7 +64,7 @@ namespace PSO2LogToHTML
             // throw and stops construction.
             foreach (XmlElement elem in xml.SelectNodes("Palettes/Palette"))
             {
-                this.HTMLPaletts.Add(elem.GetAttribute("Name").Trim(), elem.GetAttribute("Value").Trim());
+                this.HTMLPalettes.Add(elem.GetAttribute("Name").Trim(), elem.GetAttribute("Value").Trim());
             }
 
             //ユーザー名設定データ
@@ -90,7 +90,7 @@ namespace PSO2LogToHTML
         /// in a setting matches anything, so a setting with both empty matches every speaker and
         /// hides all settings after it. With no match the speaker is shown in black.
         /// </summary>
-        internal string ExecuteUserName(string PlayerID, string CharName, string LogType)
+        internal string GetUserNameColor(string PlayerID, string CharName, string LogType)
         {
             //システムメッセージなら、黒決め打ちを返却
             string retStr = "#000000";
@@ -287,25 +287,25 @@ namespace PSO2LogToHTML
                     //カットイン指定チェック
                     if (isCmdCI == false)
                     {
-                        bool isCommectCommand;
+                        bool isCutInCommand;
 
                         // The break after a match leaves the loop, so this block runs once per
                         // word. It exists so that the modifiers after a cut-in can be consumed:
                         // they do not start with "/" and would otherwise end the outer scan.
                         do
                         {
-                            isCommectCommand = false;
-                            if (words[i] == "/ci1") { cutInName = "通常"; isCommectCommand = true; }
-                            if (words[i] == "/ci2") { cutInName = "笑顔"; isCommectCommand = true; }
-                            if (words[i] == "/ci3") { cutInName = "怒り"; isCommectCommand = true; }
-                            if (words[i] == "/ci4") { cutInName = "悲しみ"; isCommectCommand = true; }
-                            if (words[i] == "/ci5") { cutInName = "不信感"; isCommectCommand = true; }
-                            if (words[i] == "/ci6") { cutInName = "目閉じ"; isCommectCommand = true; }
-                            if (words[i] == "/ci7") { cutInName = "普通（口パクなし）"; isCommectCommand = true; }
-                            if (words[i] == "/ci8") { cutInName = "笑顔２"; isCommectCommand = true; }
-                            if (words[i] == "/ci9") { cutInName = "ウィンク"; isCommectCommand = true; }
+                            isCutInCommand = false;
+                            if (words[i] == "/ci1") { cutInName = "通常"; isCutInCommand = true; }
+                            if (words[i] == "/ci2") { cutInName = "笑顔"; isCutInCommand = true; }
+                            if (words[i] == "/ci3") { cutInName = "怒り"; isCutInCommand = true; }
+                            if (words[i] == "/ci4") { cutInName = "悲しみ"; isCutInCommand = true; }
+                            if (words[i] == "/ci5") { cutInName = "不信感"; isCutInCommand = true; }
+                            if (words[i] == "/ci6") { cutInName = "目閉じ"; isCutInCommand = true; }
+                            if (words[i] == "/ci7") { cutInName = "普通（口パクなし）"; isCutInCommand = true; }
+                            if (words[i] == "/ci8") { cutInName = "笑顔２"; isCutInCommand = true; }
+                            if (words[i] == "/ci9") { cutInName = "ウィンク"; isCutInCommand = true; }
 
-                            if (isCommectCommand)
+                            if (isCutInCommand)
                             {
                                 isCommandFlag[i] = true;
 
@@ -322,12 +322,12 @@ namespace PSO2LogToHTML
                                 // "3", "NW" and "s5" and keeps "hello".
                                 for (int j = i + 1; j < words.Length; j++)
                                 {
-                                    bool debugFlag = false;
+                                    bool isModifierFound = false;
                                     if (IsCmdNo == false && (words[j] == "1" || words[j] == "2" || words[j] == "3" || words[j] == "4" || words[j] == "5"))
                                     {
                                         IsCmdNo = true;
                                         isCommandFlag[j] = true;
-                                        debugFlag = true;
+                                        isModifierFound = true;
                                     }
 
                                     //強調位置指定
@@ -335,7 +335,7 @@ namespace PSO2LogToHTML
                                     {
                                         IsCmdNoToge = true;
                                         isCommandFlag[j] = true;
-                                        debugFlag = true;
+                                        isModifierFound = true;
                                     }
 
                                     //ウィンドウなし指定
@@ -346,7 +346,7 @@ namespace PSO2LogToHTML
                                         // The no-window mark is prefixed to whichever cut-in name
                                         // was already chosen.
                                         cutInName = "（ウィンドウなし）" + cutInName;
-                                        debugFlag = true;
+                                        isModifierFound = true;
                                     }
 
                                     //カットインスプライト
@@ -361,11 +361,11 @@ namespace PSO2LogToHTML
                                     {
                                         IsCmdNoCS = true;
                                         isCommandFlag[j] = true;
-                                        debugFlag = true;
+                                        isModifierFound = true;
                                     }
 
 
-                                    if (debugFlag == false)
+                                    if (isModifierFound == false)
                                     {
                                         break;
                                     }
@@ -373,7 +373,7 @@ namespace PSO2LogToHTML
                                 break;
 
                             }
-                        } while (isCommectCommand);
+                        } while (isCutInCommand);
                     }
                 }
             }
@@ -664,7 +664,7 @@ namespace PSO2LogToHTML
         {
             string retStr = string.Empty;
 
-            if (this.HTMLPaletts.TryGetValue(paletteXmlKey, out retStr))
+            if (this.HTMLPalettes.TryGetValue(paletteXmlKey, out retStr))
             {
                 return retStr;
             }

@@ -231,7 +231,7 @@ namespace PSO2LogToHTML
                 out ret.LobbyAction, out ret.BoxDecoration, out ret.BoxType, out ret.CutIn,
                 out ret.ChatBody);
 
-            ret.UserNameColor = conv.ExecuteUserName(ret.PlayerID, ret.CharName, ret.ChatType);
+            ret.UserNameColor = conv.GetUserNameColor(ret.PlayerID, ret.CharName, ret.ChatType);
 
             return ret;
         }
