@@ -219,15 +219,15 @@ namespace PSO2LogToHTML
             ret.PlayerID = splitArray[3].Trim();
             ret.CharName = splitArray[4].Trim();
 
-            string tmpacc = splitArray[5].TrimEnd();
+            string chatBody = splitArray[5].TrimEnd();
             // A multi-line body arrives wrapped in quotes with doubled inner quotes. Here the
             // outer quotes are removed and the doubled quotes are collapsed.
-            if (tmpacc.IndexOf("\n") > 0)
+            if (chatBody.IndexOf("\n") > 0)
             {
-                tmpacc = tmpacc.Substring(1, tmpacc.Length - 2);
-                tmpacc = tmpacc.Replace("\"\"", "\"");
+                chatBody = chatBody.Substring(1, chatBody.Length - 2);
+                chatBody = chatBody.Replace("\"\"", "\"");
             }
-            conv.ConvertChatLog(tmpacc, 
+            conv.ConvertChatLog(chatBody, 
                 out ret.LobbyAction, out ret.BoxDecoration, out ret.BoxType, out ret.CutIn,
                 out ret.ChatBody);
 

@@ -51,7 +51,7 @@ namespace PSO2LogToHTML
             }
 
             //設定データ読み込み:メイン設定ファイル
-            ReadMainsettingFile();
+            ReadMainSettingFile();
 
             //ファイル存在チェック(ユーザー名設定ファイル)
             if (!File.Exists(Util.UserNameSettingPath()))
@@ -96,7 +96,7 @@ namespace PSO2LogToHTML
         }
 
         //設定ファイルからメイン設定情報を読み込む
-        private void ReadMainsettingFile()
+        private void ReadMainSettingFile()
         {
             XmlDocument xml = new XmlDocument();
             xml.Load(Util.AppSettingPath());
