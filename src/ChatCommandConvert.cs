@@ -639,8 +639,7 @@ namespace PSO2LogToHTML
             {
                 // The search resumes just past the inserted tag, so the tag's own text is never
                 // rescanned.
-                string retstr =  ConvertColorEnt(ret.Substring(0, start) + colorEnd + ret.Substring(start + 5), start + colorEnd.Length, colorFixableFlag);
-                return retstr;
+                return ConvertColorEnt(ret.Substring(0, start) + colorEnd + ret.Substring(start + 5), start + colorEnd.Length, colorFixableFlag);
             }
 
         }

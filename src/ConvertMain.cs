@@ -57,7 +57,7 @@ namespace PSO2LogToHTML
         }
 
 
-        public ConvertMain(){;}
+        public ConvertMain(){}
 
         /// <summary>
         /// Reads a UTF-16 log, keeps the channels selected by the flags, fills the line template

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml;
-using System.Reflection;
 using System.Windows.Forms;
 
 namespace PSO2LogToHTML
@@ -40,8 +39,7 @@ namespace PSO2LogToHTML
         internal PSO2LogConfig()
         {
 
-            Assembly myAssembly = Assembly.GetExecutingAssembly();
-            String directoryName = System.IO.Path.GetDirectoryName(myAssembly.Location);
+            String directoryName = Util.AppPath();
 
             //ファイル存在チェック(メイン設定ファイル)
             if (!File.Exists(Util.AppSettingPath()))
@@ -129,7 +127,6 @@ namespace PSO2LogToHTML
             // Writes an empty UserData root, so ChatCommandConvert loads no user colours and every
             // speaker falls back to black.
             xml.Save(Util.UserNameSettingPath());
-            return;
         }
 
 
