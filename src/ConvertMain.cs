@@ -95,6 +95,11 @@ namespace PSO2LogToHTML
             // Escaping runs before parsing, so the span and <br /> tags added later stay as
             // markup.
             wkLine = Util.HTMLEscape(wkLine);
+            // 最後の行に改行がなくても変換されるように改行を補う
+            if (wkLine.Length > 0 && !wkLine.EndsWith("\n"))
+            {
+                wkLine += "\n";
+            }
 
 
             while (wkLine.Length > 0)
@@ -107,9 +112,8 @@ namespace PSO2LogToHTML
                 {
                     if (!isInString && wkLine.Substring(i, 1) == "\n")
                     {
-                        // Drops the character before the newline, which is the \r of a CRLF line
-                        // end.
-                        LogData newdata = ConvertLogData(wkLine.Substring(0, i - 1));
+                        // Drops the \r of a CRLF line end, if the character before the newline is one.
+                        LogData newdata = ConvertLogData(wkLine.Substring(0, (i > 0 && wkLine.Substring(i - 1, 1) == "\r") ? i - 1 : i));
 
                         // Channel names are compared exactly, so any other value such as a system
                         // channel is discarded. This means only these four types reach the
@@ -135,8 +139,8 @@ namespace PSO2LogToHTML
 
                 }
 
-                // Text after the last newline is never converted, because no record is cut from
-                // it.
+                // Text left inside an unclosed quote is never converted, because no record is cut
+                // from it.
                 if (!isLineFound)
                 {
                     break;
@@ -212,6 +216,11 @@ namespace PSO2LogToHTML
 
             //日付 タイム チャットタイプ プレイヤーID キャラ名 本文
             string[] splitArray = lineData.Split("\t".ToCharArray());
+            // 空行など6項目に満たない行はチャットタイプが空のまま返し、出力しない
+            if (splitArray.Length < 6)
+            {
+                return ret;
+            }
 
             ret.DateTime = splitArray[0].Trim();
 

@@ -23,7 +23,10 @@ namespace PSO2LogToHTML
                 "2026-12-01T20:00:09\t3\tGUILD\t10000003\tキャロル\tチーム発言\r\n" +
                 "2026-12-01T20:00:12\t4\tREPLY\t10000004\tデイブ\t\"一行目\r\n二行目 \"\"引用\"\"\"\r\n" +
                 "2026-12-01T20:00:15\t5\tREPLY\t10000005\tエレン\t/toge\r\n" +
-                "2026-12-01T20:00:18\t6\tGROUP\t10000006\tフランク\tグループ発言\r\n",
+                "2026-12-01T20:00:18\t6\tGROUP\t10000006\tフランク\tグループ発言\r\n" +
+                "\r\n" +
+                "\n" +
+                "2026-12-01T20:00:21\t7\tPUBLIC\t10000007\tジョージ\tLFだけの行\n",
                 Encoding.Unicode);
 
             ConvertMain conv = new ConvertMain();
@@ -45,6 +48,7 @@ namespace PSO2LogToHTML
             Assert.Contains("（ウィンドウなし）笑顔", result);
             Assert.Contains("\na &lt; b &amp; c</p>", result);
             Assert.Contains("一行目\r<br />二行目 \"引用\"</p>", result);
+            Assert.Contains("\nLFだけの行</p>", result);
             Assert.DoesNotContain("チーム発言", result);
             Assert.DoesNotContain("エレン", result);
             Assert.DoesNotContain("グループ発言", result);
