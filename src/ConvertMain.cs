@@ -112,8 +112,9 @@ namespace PSO2LogToHTML
                 {
                     if (!isInString && wkLine.Substring(i, 1) == "\n")
                     {
-                        // Drops the \r of a CRLF line end, if the character before the newline is one.
-                        LogData newdata = ConvertLogData(wkLine.Substring(0, (i > 0 && wkLine.Substring(i - 1, 1) == "\r") ? i - 1 : i));
+                        // The \r of a CRLF line end is left on the record; ConvertLogData trims it
+                        // off with the body.
+                        LogData newdata = ConvertLogData(wkLine.Substring(0, i));
 
                         // Channel names are compared exactly, so any other value such as a system
                         // channel is discarded. This means only these four types reach the
